@@ -1,0 +1,7 @@
+namespace BrariRen.Web.Localization {
+    public enum LocalizationStyle {
+        Manual,
+        OnLoad,
+        OnPreRender
+    }
+}

@@ -1,0 +1,160 @@
+using System;
+using System.Net;
+using System.Collections;
+using System.Threading;
+
+namespace BrariRen.Licensing
+{
+	internal partial class AddressChangeMonitor
+	{
+		private static uint ERROR_BUFFER_OVERFLOW = 122;
+		private static uint ERROR_IO_PENDING = 997;
+		
+		private static Hashtable _interfaces = null;
+		
+		private static Thread _interfaceChangeThread = null;
+		private static LicenseCallback _networkAddressChanged;
+		
+		private static bool _hasNetworkInterfaces = false;
+		private static bool _detectedAddressChange = false;
+
+		private uint _index;
+		private IPAddress _ipAddress;
+		private IPAddress _gatewayAddress;
+		private IPAddress _subnetMask;
+		private uint _interfaceMetric;
+		private NetworkInterfaceInfo _interface;
+
+		public static ICollection Adapters
+		{
+			get
+			{
+				checkForInterfaces();
+				
+				return _interfaces.Values;
+			}
+		}
+
+		public NetworkInterfaceInfo Adapter
+		{
+			get
+			{
+				if(_interface == null)
+				{
+					_interface = NetworkInterfaceInfo.GetByIndex(_index);
+				}
+				
+				return _interface;
+			}
+		}
+
+		public IPAddress Address
+		{
+			get
+			{
+				return _ipAddress;
+			}
+		}
+
+		public IPAddress Gateway
+		{
+			get
+			{
+				return _gatewayAddress;
+			}
+		}
+
+		public uint AdapterIndex
+		{
+			get
+			{
+				return(_index);
+			}
+		}
+
+		public uint Mtu
+		{
+			get
+			{
+				return _interfaceMetric;
+			}
+		}
+
+		public IPAddress SubnetMask
+		{
+			get
+			{
+				return _subnetMask;
+			}
+		}
+		
+		public static void RemoveChangeHandler(LicenseCallback method)
+		{
+			_networkAddressChanged -= method;
+			
+			if(_interfaceChangeThread != null)
+			{
+				Delegate[] calledFunctions = null;
+				
+				if(_networkAddressChanged != null)
+				{
+					calledFunctions = _networkAddressChanged.GetInvocationList();
+				}
+				
+				if(_networkAddressChanged == null || (calledFunctions != null && calledFunctions.Length == 0))
+				{
+					_interfaceChangeThread.Abort();
+					_interfaceChangeThread = null;
+				}                    
+			}
+		}
+
+		public static void AddChangeHandler(LicenseCallback method)
+		{
+			if(_interfaceChangeThread == null)
+			{
+				_interfaceChangeThread = new Thread(new ThreadStart(WatchAddressChanges));
+				_interfaceChangeThread.Start();						
+			}
+			
+			_networkAddressChanged += method;
+		}
+		
+		protected static void WatchAddressChanges()
+		{
+			try
+			{
+				NativeOverlapped overlap = new NativeOverlapped();
+				AutoResetEvent waitHandle = new AutoResetEvent(false);
+			
+				overlap.InternalLow = IntPtr.Zero;
+				overlap.InternalHigh = IntPtr.Zero;
+				overlap.OffsetLow = 0;
+				overlap.OffsetHigh = 0;
+				overlap.EventHandle = waitHandle.Handle;
+
+				while(true)
+				{
+					uint bytesReturned = 0;
+
+					uint ret = iphlpapi.NotifyAddrChange(out bytesReturned, ref overlap);
+					
+					// IO_PENDING is sent back up to the call async...
+					// Make sure it's pending
+					if(ret == ERROR_IO_PENDING)
+					{
+						if(waitHandle.WaitOne())
+						{
+							_detectedAddressChange = true;
+							_networkAddressChanged();
+						}
+					}                
+				}
+			}
+			catch(Exception)
+			{
+				return;
+			}
+		}
+	}
+}

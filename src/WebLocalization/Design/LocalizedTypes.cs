@@ -1,0 +1,360 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.ComponentModel.Design.Serialization;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace BrariRen.Web.Localization.Design
+{
+	/// <summary>
+	/// Class to represent localizable types and their property sets.
+	/// </summary>
+	[Editor(typeof(LocalizedTypesEditor), typeof(System.Drawing.Design.UITypeEditor))]
+	[TypeConverter(typeof(LocalizedTypesConverter))]
+	public class LocalizedTypes : ICloneable
+	{
+		/// <summary>
+		/// Initializes a new instance.
+		/// </summary>
+		public LocalizedTypes ()
+		{
+		}
+
+		/// <summary>
+		/// Returns a value indicating whether the type of an object is localizable.
+		/// </summary>
+		public bool CanLocalize (object c)
+		{
+			if (c == null)
+				return false;
+			return CanLocalize (c.GetType ());
+		}
+
+		/// <summary>
+		/// Returns a value indicating whether the specified Type represents a localizable type.
+		/// </summary>
+		public virtual bool CanLocalize (Type t)
+		{
+			if (t == null)
+				return false;
+
+			int hc = t.GetHashCode ();
+
+			if (hc == typeof (Label).GetHashCode())
+				return true;
+
+			if (hc == typeof (TextBox).GetHashCode())
+				return true;
+
+			if (hc == typeof (Button).GetHashCode())
+				return true;
+
+			if (hc == typeof (CheckBox).GetHashCode())
+				return true;
+
+			if (hc == typeof (CulturePicker).GetHashCode())
+				return true;
+
+			if (hc == typeof (CultureListItem).GetHashCode())
+				return true;
+
+			if (t == typeof (CompareValidator))
+				return true;
+
+			if (t == typeof (CustomValidator))
+				return true;
+
+			if (t == typeof (RangeValidator))
+				return true;
+
+			if (t == typeof (RegularExpressionValidator))
+				return true;
+
+			if (t == typeof (RequiredFieldValidator))
+				return true;
+
+			if (t == typeof (ValidationSummary))
+				return true;
+
+			if(hc == typeof(CheckBoxList).GetHashCode())
+				return true;
+
+			if(hc == typeof(ListBox).GetHashCode())
+				return true;
+
+			if(hc == typeof(DropDownList).GetHashCode())
+				return true;
+
+			if(hc == typeof(ListItem).GetHashCode())
+				return true;
+
+			if(hc == typeof(HyperLink).GetHashCode())
+				return true;
+
+			if(hc == typeof(Image).GetHashCode())
+				return true;
+
+			if(hc == typeof(ImageButton).GetHashCode())
+				return true;
+
+			if(hc == typeof(LinkButton).GetHashCode())
+				return true;
+
+			if(hc == typeof(Literal).GetHashCode())
+				return true;
+
+			if(hc == typeof(Panel).GetHashCode())
+				return true;
+
+			if(hc == typeof(RadioButton).GetHashCode())
+				return true;
+
+			if(hc == typeof(AdRotator).GetHashCode())
+				return true;
+
+			return false;
+		}
+
+		/// <summary>
+		/// Returns an enumerable list of localizable properties of an object.
+		/// </summary>
+		public IEnumerable LocalizableProperties (object c)
+		{
+			return LocalizableProperties (c.GetType());
+		}
+
+		/// <summary>
+		/// Returns an enumerable list of localizable properties for the specified type.
+		/// </summary>
+		public virtual IEnumerable LocalizableProperties (Type t)
+		{
+			ArrayList p = new ArrayList (new string[] {"Text", "ToolTip", "dir", "StatusText", "AlertText", "ConfirmText"});
+
+			int hc = t.GetHashCode();
+
+			if (hc == typeof(CulturePicker).GetHashCode())
+			{
+				p.Add ("Items");
+				p.Remove ("Text");
+				p.Remove ("ToolTip");
+				p.Remove ("StatusText");
+				p.Remove ("AlertText");
+				p.Remove ("ConfirmText");
+				return p;
+			}
+			
+			if (hc == typeof(CultureListItem).GetHashCode())
+			{
+				p.Remove("ToolTip");
+				p.Remove("StatusText");
+				p.Remove("AlertText");
+				p.Remove("ConfirmText");
+				return p;
+			}
+
+			if (t == typeof (CompareValidator) || t == typeof (CustomValidator) || t == typeof (RangeValidator) || t == typeof (RegularExpressionValidator) || t == typeof (RequiredFieldValidator))
+			{
+				p.Add ("ErrorMessage");
+				p.Remove ("StatusText");
+				p.Remove ("AlertText");
+				p.Remove ("ConfirmText");
+				return p;
+			}
+
+			if (t == typeof (ValidationSummary))
+			{
+				p.Add ("HeaderText");
+				p.Remove ("StatusText");
+				p.Remove ("AlertText");
+				p.Remove ("ConfirmText");
+				p.Remove ("Text");
+				return p;
+			}
+
+			if(hc == typeof(HyperLink).GetHashCode())
+			{
+				p.Add("ImageUrl");
+				p.Add("NavigateUrl");
+				return p;
+			}
+
+			if(hc == typeof(Image).GetHashCode())
+			{
+				p.Remove("Text");
+				p.Add("ImageUrl");
+				return p;
+			}
+
+			if(hc == typeof(ImageButton).GetHashCode())
+			{
+				p.Remove("Text");
+				p.Add("ImageUrl");
+				return p;
+			}
+
+			if(hc == typeof(Literal).GetHashCode())
+			{
+				p.Remove("ToolTip");
+				return p;
+			}
+
+			if(hc == typeof(TextBox).GetHashCode())
+			{
+				p.Remove("Text");
+				p.Add ("MaskExpression");
+				return p;
+			}
+
+			if(hc == typeof(CheckBoxList).GetHashCode())
+			{
+				p.Add("Items");
+				p.Remove("Text");
+				p.Remove("ToolTip");
+				return p;
+			}
+
+			if(hc == typeof(ListBox).GetHashCode())
+			{
+				p.Add("Items");
+				p.Remove("Text");
+				p.Remove("ToolTip");
+				return p;
+			}
+
+			if(hc == typeof(DropDownList).GetHashCode())
+			{
+				p.Add("Items");
+				p.Remove("Text");
+				p.Remove("ToolTip");
+				return p;
+			}
+
+			if(hc == typeof(ListItem).GetHashCode())
+			{
+				p.Remove("ToolTip");
+				return p;
+			}
+
+			if(hc == typeof(Panel).GetHashCode())
+			{
+				p.Remove("Text");
+				return p;
+			}
+
+			if(hc == typeof(AdRotator).GetHashCode())
+			{
+				p.Add("AdvertisementFile");
+				p.Remove("Text");
+				return p;
+			}
+
+			return p;
+		}
+
+		/// <summary>
+		/// Returns a set of localizable types and their properties that can be localized.
+		/// </summary>
+		public IList LocalizedPropertySet ()
+		{
+			Assembly a = Assembly.Load ("System.Web");
+			Type[] types = GetTypesFromAssembly (a);
+
+			Type c = typeof (System.Web.UI.Control);
+
+			ArrayList set = new ArrayList ();
+
+			foreach (Type t in types)
+			{
+				bool isControl = t.IsSubclassOf (c);
+				bool isLocalizable = CanLocalize (t);
+
+				if (isControl && isLocalizable)
+				{
+					LocalizedProperties tl = new LocalizedProperties (t);
+					foreach (string prop in LocalizableProperties(t))
+						tl.Properties.Add (prop);
+
+					set.Add (tl);
+				}
+			}
+
+			return set;
+		}
+
+		/// <summary>
+		/// Reflects the specified assembly and returns a list of the Type objects defined in its modules.
+		/// </summary>
+		public static Type[] GetTypesFromAssembly(Assembly a)
+		{
+            Module[] ms = a.GetModules();
+			ArrayList list = new ArrayList ();
+
+			if (ms != null)
+			{
+				for (int i = 0; i < ms.Length; ++i)
+				{
+					Type[] ts = ms[i].GetTypes ();
+					list.AddRange (ts);
+				}
+			}
+
+			return (Type[]) list.ToArray (typeof (Type));
+		}
+
+		/// <summary>
+		/// Returns this instance.
+		/// </summary>
+		public object Clone()
+		{
+			return this;
+		}
+
+	}
+
+	/// <summary>
+	/// A class to convert the design-time value of a LocalizedTypes object to another representation.
+	/// </summary>
+	public class LocalizedTypesConverter : TypeConverter
+	{
+		/// <summary>
+		/// Determines whether this object can convert itself to another type.
+		/// </summary>
+		public override bool CanConvertTo (ITypeDescriptorContext context, Type destinationType)
+		{
+			if (destinationType == typeof(InstanceDescriptor) || destinationType == typeof(string))
+				return true;
+
+			return base.CanConvertTo (context, destinationType);
+		}
+
+		/// <summary>
+		/// Converts the generic object into another type.
+		/// </summary>
+		public override object ConvertTo (ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
+		{
+			object ret = null;
+			LocalizedTypes v = (LocalizedTypes)value;
+
+			if (destinationType == typeof(InstanceDescriptor))
+			{
+				Type[] types = new Type[0];
+
+				ConstructorInfo ctor = typeof(LocalizedTypes).GetConstructor(types);
+
+				ret = new InstanceDescriptor (ctor, null, false);
+			}
+			else if (destinationType == typeof(string))
+			{
+				ret = string.Format ("({0})", value.GetType().Name);
+			}
+			else
+			{
+				ret = base.ConvertTo (context, culture, value, destinationType);
+			}
+			return ret;
+		}
+	}
+}
