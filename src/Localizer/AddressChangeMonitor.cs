@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Collections;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace BrariRen.Licensing
@@ -120,6 +121,46 @@ namespace BrariRen.Licensing
 			_networkAddressChanged += method;
 		}
 		
+		/// <summary>
+		/// Loads the addresses of this computer, keyed by interface index, and again after an address change.
+		/// </summary>
+		private static void checkForInterfaces()
+		{
+			if (_interfaces != null && !_detectedAddressChange)
+				return;
+			_detectedAddressChange = false;
+			IntPtr buffer = iphlpapi.QueryBuffer("GetIpAddrTable", (IntPtr table, ref int size) => iphlpapi.GetIpAddrTable(table, ref size, false),
+				ERROR_BUFFER_OVERFLOW, Marshal.SizeOf(typeof(iphlpapi.ConnectionRecord)));
+			try
+			{
+				Hashtable interfaces = new Hashtable();
+				int count = Marshal.ReadInt32(buffer);
+				int offset = (int)Marshal.OffsetOf(typeof(iphlpapi.ConnectionRecord), "Metrics");
+				int rowSize = Marshal.SizeOf(typeof(iphlpapi.ConnectionMetrics));
+				for (int i = 0; i < count; i++)
+				{
+					iphlpapi.ConnectionMetrics row = (iphlpapi.ConnectionMetrics)Marshal.PtrToStructure(
+						new IntPtr(buffer.ToInt64() + offset + i * rowSize), typeof(iphlpapi.ConnectionMetrics));
+					AddressChangeMonitor monitor = new AddressChangeMonitor();
+					monitor._index = row.SeqNumber;
+					monitor._ipAddress = new IPAddress(row.Timestamp);
+					monitor._subnetMask = new IPAddress(row.WindowSize);
+					AdapterDetails details = AdapterDetails.GetByIndex(row.SeqNumber);
+					if (details != null && details.GatewayAddresses.Length > 0)
+						monitor._gatewayAddress = details.GatewayAddresses[0];
+					if (monitor.Adapter != null)
+						monitor._interfaceMetric = monitor.Adapter.Mtu;
+					interfaces[monitor._index] = monitor;
+				}
+				_interfaces = interfaces;
+				_hasNetworkInterfaces = interfaces.Count > 0;
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(buffer);
+			}
+		}
+
 		protected static void WatchAddressChanges()
 		{
 			try

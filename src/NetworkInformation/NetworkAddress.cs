@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Collections;
+using System.Runtime.InteropServices;
 
 namespace BrariRen.Licensing 
 {
@@ -197,6 +198,43 @@ namespace BrariRen.Licensing
 		public IPAddress SecondaryWinsServer
 		{
 			get { return subnetMask; }
+		}
+
+		/// <summary>
+		/// Loads the adapters of this computer once, keyed by index.
+		/// </summary>
+		private static void QueryUnmanagedIPInterfaceStatistics()
+		{
+			if (interfaces != null)
+				return;
+			IntPtr buffer = iphlpapi.QueryBuffer("GetAdaptersInfo", iphlpapi.GetAdaptersInfo, BufferOverflowCode, Marshal.SizeOf(typeof(iphlpapi.NativeAdapterInfo)));
+			try
+			{
+				Hashtable table = new Hashtable();
+				for (IntPtr next = buffer; next != IntPtr.Zero; )
+				{
+					iphlpapi.NativeAdapterInfo nic = (iphlpapi.NativeAdapterInfo)Marshal.PtrToStructure(next, typeof(iphlpapi.NativeAdapterInfo));
+					table[nic.Index] = new AdapterDetails(nic);
+					next = new IntPtr(nic.Next);
+				}
+				interfaces = table;
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(buffer);
+			}
+		}
+
+		/// <summary>
+		/// Derives the state and the secondary addresses from the addresses read.
+		/// </summary>
+		private void SetCachedValues()
+		{
+			isDisabled = ipDnsServers.Length == 0;
+			isInactive = isDisabled || ipDnsServers[0].Equals(IPAddress.Any);
+			secondaryAddresses = new IPAddress[Math.Max(0, ipDnsServers.Length - 1)];
+			Array.Copy(ipDnsServers, 1, secondaryAddresses, 0, secondaryAddresses.Length);
+			secondaryAddress = secondaryAddresses.Length > 0 ? secondaryAddresses[0] : null;
 		}
 
 		/// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace BrariRen.Licensing {
@@ -139,6 +140,39 @@ namespace BrariRen.Licensing {
 		public uint SentErrorPackets
 		{
 			get { return row.SentErrorPackets; }
+		}
+
+		/// <summary>
+		/// Loads the interfaces of this computer, keyed by index, with the statistics of each.
+		/// </summary>
+		private static void LoadInterfaces()
+		{
+			IntPtr buffer = iphlpapi.QueryBuffer("GetInterfaceInfo", iphlpapi.GetInterfaceInfo, ERROR_INSUFFICIENT_BUFFER, Marshal.SizeOf(typeof(iphlpapi.InterfaceInfo)));
+			try
+			{
+				Hashtable table = new Hashtable();
+				int count = Marshal.ReadInt32(buffer);
+				int offset = (int)Marshal.OffsetOf(typeof(iphlpapi.InterfaceInfo), "FirstInterface");
+				int entrySize = Marshal.SizeOf(typeof(iphlpapi.InterfaceEntry));
+				for (int i = 0; i < count; i++)
+				{
+					iphlpapi.InterfaceEntry entry = (iphlpapi.InterfaceEntry)Marshal.PtrToStructure(
+						new IntPtr(buffer.ToInt64() + offset + i * entrySize), typeof(iphlpapi.InterfaceEntry));
+					NetworkInterfaceInfo info = new NetworkInterfaceInfo();
+					info.index = entry.Index;
+					info.name = entry.Name;
+					info.row.Index = entry.Index;
+					uint ret = iphlpapi.GetIfEntry(ref info.row);
+					if (ret != 0)
+						throw new InvalidOperationException("Call to GetIfEntry failed. Error was " + ret);
+					table[info.index] = info;
+				}
+				interfaces = table;
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(buffer);
+			}
 		}
 
 		private static uint ERROR_INSUFFICIENT_BUFFER = 122;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -53,6 +55,30 @@ namespace BrariRen.Licensing {
 		[DllImport ("iphlpapi", CallingConvention=CallingConvention.StdCall, CharSet=CharSet.Auto)]
 		internal static extern uint NotifyAddrChange (uint Handle, uint Overlapped); // for a blocking call, use 0 as the second parameter
 
+		internal delegate uint BufferQuery (IntPtr buffer, ref int size);
+
+		/// <summary>
+		/// Calls a query into a buffer of the given size, again into a larger one when it answers bufferTooSmall,
+		/// and throws on any other error. The caller frees the buffer returned.
+		/// </summary>
+		internal static IntPtr QueryBuffer (string name, BufferQuery query, uint bufferTooSmall, int size)
+		{
+			IntPtr buffer = Marshal.AllocHGlobal(size);
+			uint errorCode = query(buffer, ref size);
+			if (errorCode == bufferTooSmall)
+			{
+				Marshal.FreeHGlobal(buffer);
+				buffer = Marshal.AllocHGlobal(size); // size now contains the required buffer size.
+				errorCode = query(buffer, ref size);
+			}
+			if (errorCode != 0)
+			{
+				Marshal.FreeHGlobal(buffer);
+				throw new InvalidOperationException("Call to " + name + " failed. Error was " + errorCode);
+			}
+			return buffer;
+		}
+
 		[ComVisible(false), StructLayout(LayoutKind.Sequential)]
 		internal struct IpAddressString {
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst=16)]
@@ -78,6 +104,24 @@ namespace BrariRen.Licensing {
 			internal IpAddressString IpAddress;
 			internal IpMaskString IpMask;
 			internal uint Context;
+
+			/// <summary>
+			/// Returns the addresses of this entry and of the entries linked after it.
+			/// </summary>
+			internal IPAddress[] BuildIPAddressCollection()
+			{
+				ArrayList list = new ArrayList();
+				IpAddressEntry entry = this;
+				while (true)
+				{
+					if (entry.IpAddress.AddressText != null && entry.IpAddress.AddressText != String.Empty)
+						list.Add(IPAddress.Parse(entry.IpAddress.AddressText));
+					if (entry.Next == 0)
+						break;
+					entry = (IpAddressEntry)Marshal.PtrToStructure(new IntPtr(entry.Next), typeof(IpAddressEntry));
+				}
+				return (IPAddress[])list.ToArray(typeof(IPAddress));
+			}
 		}
 
 		// typedef struct _IP_ADAPTER_INFO {
@@ -169,7 +213,7 @@ namespace BrariRen.Licensing {
 		[ComVisible(false)]
 		internal struct InterfaceEntry {
 			internal uint Index;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst=256)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst=MaxAdapterNameLength)]
 			internal string Name;
 		}
 

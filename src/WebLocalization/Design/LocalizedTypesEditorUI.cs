@@ -12,6 +12,7 @@ namespace BrariRen.Web.Localization.Design
 	public class LocalizedTypesEditorUI : Form
 	{
 		private TreeView tvTypes;
+		private Button btnOK;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>
@@ -58,6 +59,7 @@ namespace BrariRen.Web.Localization.Design
 		private void InitializeComponent()
 		{
 			this.tvTypes = new System.Windows.Forms.TreeView();
+			this.btnOK = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
 			// tvTypes
@@ -69,11 +71,21 @@ namespace BrariRen.Web.Localization.Design
 			this.tvTypes.Size = new System.Drawing.Size(248, 272);
 			this.tvTypes.TabIndex = 0;
 			// 
+			// btnOK
+			// 
+			this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.btnOK.Location = new System.Drawing.Point(381, 16);
+			this.btnOK.Name = "btnOK";
+			this.btnOK.TabIndex = 1;
+			this.btnOK.Text = "OK";
+			// 
 			// LocalizedTypesEditorUI
 			// 
+			this.AcceptButton = this.btnOK;
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(472, 333);
 			this.Controls.Add(this.tvTypes);
+			this.Controls.Add(this.btnOK);
 			this.Name = "LocalizedTypesEditorUI";
 			this.Text = "LocalizedTypesEditorUI";
 			this.Load += new System.EventHandler(this.LocalizedTypesEditorUI_Load);
