@@ -9,6 +9,6 @@ fastcgi-mono-server4 /applications=/:"$PWD"/ /socket=tcp:127.0.0.1:9090 &
 fastcgi=$!
 nginx -p "$PWD"/ -c nginx.conf -g "pid $run/nginx.pid;" &
 nginx=$!
-trap 'kill $fastcgi $nginx; rm -rf "$run"' INT TERM
+trap 'kill $fastcgi $nginx 2>/dev/null || true; wait; rm -rf "$run"' INT TERM
 echo "Serving http://127.0.0.1:8080/Default.aspx (Ctrl-C stops)"
 wait
