@@ -85,11 +85,13 @@ namespace BrariRen.Web.Localization.Tests
 			Assert.True(page.CulturePicker1.Items[2].Selected);
 		}
 
-		[Fact]
-		public void AnEmptyPostedValueKeepsTheInvariantCulture()
+		[Theory]
+		[InlineData("")]
+		[InlineData("bogus")]
+		public void AnEmptyOrUnknownPostedValueKeepsTheInvariantCulture(string posted)
 		{
 			CompiledPage page = new CompiledPage();
-			string html = page.Process("__VIEWSTATE=&CulturePicker1=");
+			string html = page.Process("__VIEWSTATE=&CulturePicker1=" + posted);
 
 			Assert.Equal(CultureInfo.InvariantCulture, page.UICultureAfterLoad);
 			Assert.DoesNotContain("selected", html);

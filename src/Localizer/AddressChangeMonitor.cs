@@ -115,6 +115,7 @@ namespace BrariRen.Licensing
 			if(_interfaceChangeThread == null)
 			{
 				_interfaceChangeThread = new Thread(new ThreadStart(WatchAddressChanges));
+				_interfaceChangeThread.IsBackground = true;
 				_interfaceChangeThread.Start();						
 			}
 			
@@ -187,13 +188,19 @@ namespace BrariRen.Licensing
 						if(waitHandle.WaitOne())
 						{
 							_detectedAddressChange = true;
-							_networkAddressChanged();
+							LicenseCallback networkAddressChanged = _networkAddressChanged;
+							if(networkAddressChanged != null)
+							{
+								networkAddressChanged();
+							}
 						}
 					}                
 				}
 			}
 			catch(Exception)
 			{
+				// Let the next AddChangeHandler start watching again.
+				Interlocked.CompareExchange(ref _interfaceChangeThread, null, Thread.CurrentThread);
 				return;
 			}
 		}

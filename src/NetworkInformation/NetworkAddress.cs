@@ -201,12 +201,10 @@ namespace BrariRen.Licensing
 		}
 
 		/// <summary>
-		/// Loads the adapters of this computer once, keyed by index.
+		/// Loads the adapters of this computer, keyed by index.
 		/// </summary>
 		private static void QueryUnmanagedIPInterfaceStatistics()
 		{
-			if (interfaces != null)
-				return;
 			IntPtr buffer = iphlpapi.QueryBuffer("GetAdaptersInfo", iphlpapi.GetAdaptersInfo, BufferOverflowCode, Marshal.SizeOf(typeof(iphlpapi.NativeAdapterInfo)));
 			try
 			{
@@ -233,7 +231,8 @@ namespace BrariRen.Licensing
 			isDisabled = ipDnsServers.Length == 0;
 			isInactive = isDisabled || ipDnsServers[0].Equals(IPAddress.Any);
 			secondaryAddresses = new IPAddress[Math.Max(0, ipDnsServers.Length - 1)];
-			Array.Copy(ipDnsServers, 1, secondaryAddresses, 0, secondaryAddresses.Length);
+			if (secondaryAddresses.Length > 0)
+				Array.Copy(ipDnsServers, 1, secondaryAddresses, 0, secondaryAddresses.Length);
 			secondaryAddress = secondaryAddresses.Length > 0 ? secondaryAddresses[0] : null;
 		}
 

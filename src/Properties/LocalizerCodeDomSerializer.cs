@@ -68,8 +68,9 @@ namespace BrariRen.Web.Localization.Design
 					}
 				}
 			}
-			catch (Exception) 
+			catch (Exception e) 
 			{
+				manager.ReportError(e);
 			}
 
 			return retVal;

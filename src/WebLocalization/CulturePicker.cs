@@ -211,8 +211,15 @@ namespace BrariRen.Web.Localization
 			CultureInfo ci = System.Globalization.CultureInfo.InvariantCulture;
 			if ( null != culture && culture != string.Empty) 
 			{
-				ci = new CultureInfo (culture);
-				SelectItem (ci);
+				try
+				{
+					ci = new CultureInfo (culture);
+					SelectItem (ci);
+				}
+				catch (CultureNotFoundException)
+				{
+					// A posted value that names no culture keeps the invariant culture, as an empty one does.
+				}
 			}
 
 			base.OnInit (e);

@@ -360,7 +360,7 @@ namespace BrariRen.Web.Localization.Design
                             else continue;
                         }
 
-                        if (propertyDescriptor != null || undoPropertyDescriptor != null)
+                        if (propertyDescriptor != null && undoPropertyDescriptor != null)
                         {
                             object value = enumerator.Value;
 
@@ -368,21 +368,29 @@ namespace BrariRen.Web.Localization.Design
                             {
                                 object previousValue = 
                                     propertyDescriptor.GetValue(destinationTarget);
-                                // Now, set the property.
-                                propertyDescriptor.SetValue(destinationTarget, value);
 
-                                // If we have a change service, report the change.
+                                // If we have a change service, report the change, before and after setting the property.
                                 IComponentChangeService changeService = 
                                     host.GetService(typeof(IComponentChangeService)) as IComponentChangeService;
                                 if (changeService != null)
                                 {
                                     changeService.OnComponentChanging(destinationTarget, propertyDescriptor);
+                                    if (undoTarget != destinationTarget)
+                                    {
+                                        changeService.OnComponentChanging(undoTarget, undoPropertyDescriptor);
+                                    }
+                                }
+
+                                // Now, set the property.
+                                propertyDescriptor.SetValue(destinationTarget, value);
+
+                                if (changeService != null)
+                                {
                                     changeService.OnComponentChanged(destinationTarget, propertyDescriptor, previousValue, value);
                                     // If our undo target doesn't equal our destination target, then we will need to do 
                                     // the notification for the undo object too.
                                     if (undoTarget != destinationTarget)
                                     {
-                                        changeService.OnComponentChanging(undoTarget, undoPropertyDescriptor);
                                         changeService.OnComponentChanged(undoTarget, null, null, null);
                                     }
 								}

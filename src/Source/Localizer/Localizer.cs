@@ -195,7 +195,7 @@ namespace BrariRen.Web.Localization
 
         public bool ShouldSerializeLanguage()
         {
-            bool result = (m_cultureInfo != CultureInfo.InvariantCulture);
+            bool result = !CultureInfo.InvariantCulture.Equals(m_cultureInfo);
             return result;
         }
 

@@ -23,13 +23,15 @@ namespace BrariRen.Web.Localization.Design
 				IWindowsFormsEditorService est = (IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
 				if (est != null)
 				{
-					LocalizedTypesEditorUI ltEditor = new LocalizedTypesEditorUI (est);
-					ltEditor.LocalizedTypes = editValue;
-
-					if (ltEditor.ShowDialog () == DialogResult.OK)
+					using (LocalizedTypesEditorUI ltEditor = new LocalizedTypesEditorUI (est))
 					{
-						context.OnComponentChanged ();
-						return editValue;
+						ltEditor.LocalizedTypes = editValue;
+
+						if (ltEditor.ShowDialog () == DialogResult.OK)
+						{
+							context.OnComponentChanged ();
+							return editValue;
+						}
 					}
 				}
 			}
