@@ -8,7 +8,7 @@ namespace BrariRen.Licensing
 {
 	internal partial class AddressChangeMonitor
 	{
-		private static uint ERROR_BUFFER_OVERFLOW = 122;
+		private static uint ERROR_INSUFFICIENT_BUFFER = 122;
 		private static uint ERROR_IO_PENDING = 997;
 		
 		private static Hashtable _interfaces = null;
@@ -23,7 +23,7 @@ namespace BrariRen.Licensing
 		private IPAddress _ipAddress;
 		private IPAddress _gatewayAddress;
 		private IPAddress _subnetMask;
-		private uint _interfaceMetric;
+		private uint _mtu;
 		private NetworkInterfaceInfo _interface;
 
 		public static ICollection Adapters
@@ -77,7 +77,7 @@ namespace BrariRen.Licensing
 		{
 			get
 			{
-				return _interfaceMetric;
+				return _mtu;
 			}
 		}
 
@@ -131,26 +131,26 @@ namespace BrariRen.Licensing
 				return;
 			_detectedAddressChange = false;
 			IntPtr buffer = iphlpapi.QueryBuffer("GetIpAddrTable", (IntPtr table, ref int size) => iphlpapi.GetIpAddrTable(table, ref size, false),
-				ERROR_BUFFER_OVERFLOW, Marshal.SizeOf(typeof(iphlpapi.ConnectionRecord)));
+				ERROR_INSUFFICIENT_BUFFER, Marshal.SizeOf(typeof(iphlpapi.IpAddressTable)));
 			try
 			{
 				Hashtable interfaces = new Hashtable();
 				int count = Marshal.ReadInt32(buffer);
-				int offset = (int)Marshal.OffsetOf(typeof(iphlpapi.ConnectionRecord), "Metrics");
-				int rowSize = Marshal.SizeOf(typeof(iphlpapi.ConnectionMetrics));
+				int offset = (int)Marshal.OffsetOf(typeof(iphlpapi.IpAddressTable), "FirstRow");
+				int rowSize = Marshal.SizeOf(typeof(iphlpapi.IpAddressRow));
 				for (int i = 0; i < count; i++)
 				{
-					iphlpapi.ConnectionMetrics row = (iphlpapi.ConnectionMetrics)Marshal.PtrToStructure(
-						new IntPtr(buffer.ToInt64() + offset + i * rowSize), typeof(iphlpapi.ConnectionMetrics));
+					iphlpapi.IpAddressRow row = (iphlpapi.IpAddressRow)Marshal.PtrToStructure(
+						new IntPtr(buffer.ToInt64() + offset + i * rowSize), typeof(iphlpapi.IpAddressRow));
 					AddressChangeMonitor monitor = new AddressChangeMonitor();
-					monitor._index = row.SeqNumber;
-					monitor._ipAddress = new IPAddress(row.Timestamp);
-					monitor._subnetMask = new IPAddress(row.WindowSize);
-					AdapterDetails details = AdapterDetails.GetByIndex(row.SeqNumber);
+					monitor._index = row.Index;
+					monitor._ipAddress = new IPAddress(row.Address);
+					monitor._subnetMask = new IPAddress(row.Mask);
+					AdapterDetails details = AdapterDetails.GetByIndex(row.Index);
 					if (details != null && details.GatewayAddresses.Length > 0)
 						monitor._gatewayAddress = details.GatewayAddresses[0];
 					if (monitor.Adapter != null)
-						monitor._interfaceMetric = monitor.Adapter.Mtu;
+						monitor._mtu = monitor.Adapter.Mtu;
 					interfaces[monitor._index] = monitor;
 				}
 				_interfaces = interfaces;

@@ -195,7 +195,7 @@ namespace BrariRen.Licensing {
 			internal string HostName;
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst=132)]
 			internal string DomainName;
-			internal uint CurrentNodeType;
+			internal uint CurrentDnsServer;
 			internal IpAddressEntry DnsServerList;
 			internal UInt32 NodeType;
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst=260)]
@@ -267,14 +267,14 @@ namespace BrariRen.Licensing {
 		//    unsigned short unused1; 
 		//    unsigned short wType; } MIB_IPADDRROW; 
 		[ComVisible(false), StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
-		internal struct ConnectionMetrics {
-			internal uint Timestamp; 
-			internal uint SeqNumber; 
-			internal uint WindowSize; 
-			internal uint Flags; 
-			internal uint Reserved; 
-			internal ushort Port; 
-			internal ushort Family; 
+		internal struct IpAddressRow {
+			internal uint Address; 
+			internal uint Index; 
+			internal uint Mask; 
+			internal uint BroadcastAddress; 
+			internal uint ReassemblySize; 
+			internal ushort Unused; 
+			internal ushort Type; 
 		} 
 
 
@@ -283,9 +283,9 @@ namespace BrariRen.Licensing {
 		//    MIB_IPADDRROW table[ANY_SIZE];
 		// } MIB_IPADDRTABLE, *PMIB_IPADDRTABLE;
 		[ComVisible(false), StructLayout(LayoutKind.Sequential, CharSet=CharSet.Auto)]
-		internal struct ConnectionRecord {
+		internal struct IpAddressTable {
 			internal uint Count;
-			internal ConnectionMetrics Metrics;
+			internal IpAddressRow FirstRow;
 		}
 	}
 }
