@@ -13,13 +13,13 @@ namespace BrariRen.Licensing
 		private string strName;
 		private string strDescription;
 		private IPAddress ipAddr;
-		private IPAddress[] ipDnsServers;
+		private IPAddress[] ipAddresses;
 		private IPAddress[] ipGatewayList;
 		private bool dhcpEnabled;
 		private IPAddress ipDhcpServer;
-		private bool	ipEnableRouting;
-		private IPAddress gateway;
-		private IPAddress	subnetMask;
+		private bool	hasWins;
+		private IPAddress primaryWinsServer;
+		private IPAddress	secondaryWinsServer;
 		private uint index; // Index for programmatic access.
 		private bool isDisabled;
 		private bool isInactive;
@@ -55,7 +55,7 @@ namespace BrariRen.Licensing
 			this.strDescription = nic.Description;
 			this.index = nic.Index;
 			ipAddr = new IPAddress((long)nic.CurrentIpAddress);
-			ipDnsServers = nic.IpAddressList.BuildIPAddressCollection();
+			ipAddresses = nic.IpAddressList.BuildIPAddressCollection();
 			ipGatewayList = nic.GatewayList.BuildIPAddressCollection();
 			if (nic.DhcpEnabled > 0) 
 				dhcpEnabled = true;
@@ -65,16 +65,16 @@ namespace BrariRen.Licensing
 				ipDhcpServer = IPAddress.Parse(nic.DhcpServer.IpAddress.AddressText);
 			else 
 				ipDhcpServer = null;
-			ipEnableRouting = nic.HasWins;
-			if (ipEnableRouting)
+			hasWins = nic.HasWins;
+			if (hasWins)
 			{
-				gateway = IPAddress.Parse(nic.PrimaryWinsServer.IpAddress.AddressText);
-				subnetMask = IPAddress.Parse(nic.SecondaryWinsServer.IpAddress.AddressText);
+				primaryWinsServer = IPAddress.Parse(nic.PrimaryWinsServer.IpAddress.AddressText);
+				secondaryWinsServer = IPAddress.Parse(nic.SecondaryWinsServer.IpAddress.AddressText);
 			}
 			else
 			{
-				gateway = null;
-				subnetMask = null;
+				primaryWinsServer = null;
+				secondaryWinsServer = null;
 			}
 
 			SetCachedValues();
@@ -85,7 +85,7 @@ namespace BrariRen.Licensing
 		/// </summary>
 		public IPAddress[] IpAddresses
 		{
-			get { return ipDnsServers; }
+			get { return ipAddresses; }
 		}
 
 		/// <summary>
@@ -163,7 +163,7 @@ namespace BrariRen.Licensing
 		/// <summary>
 		/// Gets the name known to the API for this adapter.
 		/// </summary>
-		public string HostName
+		public string Name
 		{
 			get { return strName; }
 		}
@@ -171,7 +171,7 @@ namespace BrariRen.Licensing
 		/// <summary>
 		/// Gets the description of this adapter.
 		/// </summary>
-		public string DomainName
+		public string Description
 		{
 			get { return strDescription; }
 		}
@@ -181,7 +181,7 @@ namespace BrariRen.Licensing
 		/// </summary>
 		public bool HasWins
 		{
-			get { return ipEnableRouting; }
+			get { return hasWins; }
 		}
 
 		/// <summary>
@@ -189,7 +189,7 @@ namespace BrariRen.Licensing
 		/// </summary>
 		public IPAddress PrimaryWinsServer
 		{
-			get { return gateway; }
+			get { return primaryWinsServer; }
 		}
 
 		/// <summary>
@@ -197,7 +197,7 @@ namespace BrariRen.Licensing
 		/// </summary>
 		public IPAddress SecondaryWinsServer
 		{
-			get { return subnetMask; }
+			get { return secondaryWinsServer; }
 		}
 
 		/// <summary>
@@ -228,11 +228,11 @@ namespace BrariRen.Licensing
 		/// </summary>
 		private void SetCachedValues()
 		{
-			isDisabled = ipDnsServers.Length == 0;
-			isInactive = isDisabled || ipDnsServers[0].Equals(IPAddress.Any);
-			secondaryAddresses = new IPAddress[Math.Max(0, ipDnsServers.Length - 1)];
+			isDisabled = ipAddresses.Length == 0;
+			isInactive = isDisabled || ipAddresses[0].Equals(IPAddress.Any);
+			secondaryAddresses = new IPAddress[Math.Max(0, ipAddresses.Length - 1)];
 			if (secondaryAddresses.Length > 0)
-				Array.Copy(ipDnsServers, 1, secondaryAddresses, 0, secondaryAddresses.Length);
+				Array.Copy(ipAddresses, 1, secondaryAddresses, 0, secondaryAddresses.Length);
 			secondaryAddress = secondaryAddresses.Length > 0 ? secondaryAddresses[0] : null;
 		}
 

@@ -62,7 +62,7 @@ namespace BrariRen.Licensing {
 			get { return row.Mtu; }
 		}
 
-		public string PhysicalAddress
+		public string Description
 		{
 			get { return Encoding.ASCII.GetString(row.DescriptionBytes, 0, (int)row.DescriptionLength); }
 		}
@@ -92,7 +92,7 @@ namespace BrariRen.Licensing {
 			get { return row.ReceivedErrorCount; }
 		}
 
-		public string Description
+		public string PhysicalAddress
 		{
 			get { return Encoding.ASCII.GetString(row.PhysicalAddressBytes, 0, (int)row.PhysicalAddressLength); }
 		}
