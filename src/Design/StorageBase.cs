@@ -158,14 +158,14 @@ namespace BrariRen.Web.Localization.Design
                     {
                         if (storage != null)
                         {
-                            Type serializationManager = 
+                            Type serializerType = 
                                 Type.GetType(GetSerializerTypeName() + GetSystemDesignAssemblySuffix());
-                            if (serializationManager != null)
+                            if (serializerType != null)
                             {
-                                PropertyInfo defaultMethod = serializationManager.GetProperty(GetDefaultName());
-                                object defaultInstance = defaultMethod.GetValue(null, null);
+                                PropertyInfo defaultProperty = serializerType.GetProperty(GetDefaultName());
+                                object defaultInstance = defaultProperty.GetValue(null, null);
 
-                                MethodInfo getEnumeratorMethod = serializationManager.GetMethod(GetEnumeratorName());
+                                MethodInfo getEnumeratorMethod = serializerType.GetMethod(GetEnumeratorName());
 
                                 object[] param = new object[2];
                                 param[0] = manager;
@@ -289,15 +289,15 @@ namespace BrariRen.Web.Localization.Design
 
                                 // Special case processing. This may be a property attached to an item
                                 // in a collection. Those properties are all prefaced with XX:
-                                int semicolonPos = key.IndexOf(':');
-                                if (semicolonPos == -1) continue;
-                                string listPropertyPrefix = propertyPrefix.Substring(0, semicolonPos);
+                                int colonPos = key.IndexOf(':');
+                                if (colonPos == -1) continue;
+                                string listPropertyPrefix = propertyPrefix.Substring(0, colonPos);
 
                                 // Is this applicable to this object?
                                 if (listPropertyPrefix != controlName) continue;
 
                                 // Yup, it is.
-                                string indexPart = propertyPrefix.Substring(semicolonPos + 1);
+                                string indexPart = propertyPrefix.Substring(colonPos + 1);
                                 try
                                 {
                                     int index = int.Parse(indexPart);
@@ -326,15 +326,15 @@ namespace BrariRen.Web.Localization.Design
 
                                 // Special case processing. This may be a property attached to an item
                                 // in a collection. Those properties are all prefaced with XX:
-                                int semicolonPos = key.IndexOf(':');
-                                if (semicolonPos == -1) continue;
-                                string listPropertyPrefix = propertyPrefix.Substring(0, semicolonPos);
+                                int colonPos = key.IndexOf(':');
+                                if (colonPos == -1) continue;
+                                string listPropertyPrefix = propertyPrefix.Substring(0, colonPos);
 
                                 // Is this applicable to this object?
                                 if (listPropertyPrefix != controlName) continue;
 
                                 // Yup, it is.
-                                string indexPart = propertyPrefix.Substring(semicolonPos + 1);
+                                string indexPart = propertyPrefix.Substring(colonPos + 1);
                                 try
                                 {
                                     int index = int.Parse(indexPart);
@@ -452,18 +452,18 @@ namespace BrariRen.Web.Localization.Design
 							else if (persistenceModeAttribute.Mode == PersistenceMode.InnerDefaultProperty || persistenceModeAttribute.Mode == PersistenceMode.InnerProperty)
 							{
 								// Force regeneration of designer content, since we changed the inner HTML
-								object behaviorService = designer.Behavior.DesignTimeElement;
-								if (behaviorService != null)
+								object designTimeElement = designer.Behavior.DesignTimeElement;
+								if (designTimeElement != null)
 								{
 									designer.IsDirty = true;
 									string designerContent = designer.GetPersistInnerHtml();
-									Type elneroHtmlControlBehaviorType = Type.GetType(GetDesignTimeElementTypeName());
-									if (elneroHtmlControlBehaviorType != null)
+									Type designTimeElementType = Type.GetType(GetDesignTimeElementTypeName());
+									if (designTimeElementType != null)
 									{
-										PropertyInfo bhProperty = elneroHtmlControlBehaviorType.GetProperty(GetInnerTextPropertyName());
-										if (bhProperty != null)
+										PropertyInfo innerTextProperty = designTimeElementType.GetProperty(GetInnerTextPropertyName());
+										if (innerTextProperty != null)
 										{
-											bhProperty.SetValue(behaviorService, designerContent, null);
+											innerTextProperty.SetValue(designTimeElement, designerContent, null);
 										}
 									}
 								}
@@ -473,16 +473,16 @@ namespace BrariRen.Web.Localization.Design
 								if (innerHtml != null)
 								{
 									// Force regeneration of designer content, since we changed the inner HTML
-									object behaviorService = designer.Behavior.DesignTimeElement;
-									if (behaviorService != null)
+									object designTimeElement = designer.Behavior.DesignTimeElement;
+									if (designTimeElement != null)
 									{
-										Type elneroHtmlControlBehaviorType = Type.GetType(GetDesignTimeElementTypeName());
-										if (elneroHtmlControlBehaviorType != null)
+										Type designTimeElementType = Type.GetType(GetDesignTimeElementTypeName());
+										if (designTimeElementType != null)
 										{
-											PropertyInfo bhProperty = elneroHtmlControlBehaviorType.GetProperty(GetInnerTextPropertyName());
-											if (bhProperty != null)
+											PropertyInfo innerTextProperty = designTimeElementType.GetProperty(GetInnerTextPropertyName());
+											if (innerTextProperty != null)
 											{
-												bhProperty.SetValue(behaviorService, innerHtml, null);
+												innerTextProperty.SetValue(designTimeElement, innerHtml, null);
 											}
 										}
 									}
