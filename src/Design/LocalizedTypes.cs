@@ -41,24 +41,22 @@ namespace BrariRen.Web.Localization.Design
 			if (t == null)
 				return false;
 
-			int hc = t.GetHashCode ();
-
-			if (hc == typeof (Label).GetHashCode())
+			if (t == typeof (Label))
 				return true;
 
-			if (hc == typeof (TextBox).GetHashCode())
+			if (t == typeof (TextBox))
 				return true;
 
-			if (hc == typeof (Button).GetHashCode())
+			if (t == typeof (Button))
 				return true;
 
-			if (hc == typeof (CheckBox).GetHashCode())
+			if (t == typeof (CheckBox))
 				return true;
 
-			if (hc == typeof (CulturePicker).GetHashCode())
+			if (t == typeof (CulturePicker))
 				return true;
 
-			if (hc == typeof (CultureListItem).GetHashCode())
+			if (t == typeof (CultureListItem))
 				return true;
 
 			if (t == typeof (CompareValidator))
@@ -79,40 +77,40 @@ namespace BrariRen.Web.Localization.Design
 			if (t == typeof (ValidationSummary))
 				return true;
 
-			if(hc == typeof(CheckBoxList).GetHashCode())
+			if(t == typeof(CheckBoxList))
 				return true;
 
-			if(hc == typeof(ListBox).GetHashCode())
+			if(t == typeof(ListBox))
 				return true;
 
-			if(hc == typeof(DropDownList).GetHashCode())
+			if(t == typeof(DropDownList))
 				return true;
 
-			if(hc == typeof(ListItem).GetHashCode())
+			if(t == typeof(ListItem))
 				return true;
 
-			if(hc == typeof(HyperLink).GetHashCode())
+			if(t == typeof(HyperLink))
 				return true;
 
-			if(hc == typeof(Image).GetHashCode())
+			if(t == typeof(Image))
 				return true;
 
-			if(hc == typeof(ImageButton).GetHashCode())
+			if(t == typeof(ImageButton))
 				return true;
 
-			if(hc == typeof(LinkButton).GetHashCode())
+			if(t == typeof(LinkButton))
 				return true;
 
-			if(hc == typeof(Literal).GetHashCode())
+			if(t == typeof(Literal))
 				return true;
 
-			if(hc == typeof(Panel).GetHashCode())
+			if(t == typeof(Panel))
 				return true;
 
-			if(hc == typeof(RadioButton).GetHashCode())
+			if(t == typeof(RadioButton))
 				return true;
 
-			if(hc == typeof(AdRotator).GetHashCode())
+			if(t == typeof(AdRotator))
 				return true;
 
 			return false;
@@ -133,9 +131,7 @@ namespace BrariRen.Web.Localization.Design
 		{
 			ArrayList p = new ArrayList (new string[] {"Text", "ToolTip", "dir", "StatusText", "AlertText", "ConfirmText"});
 
-			int hc = t.GetHashCode();
-
-			if (hc == typeof(CulturePicker).GetHashCode())
+			if (t == typeof(CulturePicker))
 			{
 				p.Add ("Items");
 				p.Remove ("Text");
@@ -146,7 +142,7 @@ namespace BrariRen.Web.Localization.Design
 				return p;
 			}
 			
-			if (hc == typeof(CultureListItem).GetHashCode())
+			if (t == typeof(CultureListItem))
 			{
 				p.Remove("ToolTip");
 				p.Remove("StatusText");
@@ -174,41 +170,41 @@ namespace BrariRen.Web.Localization.Design
 				return p;
 			}
 
-			if(hc == typeof(HyperLink).GetHashCode())
+			if(t == typeof(HyperLink))
 			{
 				p.Add("ImageUrl");
 				p.Add("NavigateUrl");
 				return p;
 			}
 
-			if(hc == typeof(Image).GetHashCode())
+			if(t == typeof(Image))
 			{
 				p.Remove("Text");
 				p.Add("ImageUrl");
 				return p;
 			}
 
-			if(hc == typeof(ImageButton).GetHashCode())
+			if(t == typeof(ImageButton))
 			{
 				p.Remove("Text");
 				p.Add("ImageUrl");
 				return p;
 			}
 
-			if(hc == typeof(Literal).GetHashCode())
+			if(t == typeof(Literal))
 			{
 				p.Remove("ToolTip");
 				return p;
 			}
 
-			if(hc == typeof(TextBox).GetHashCode())
+			if(t == typeof(TextBox))
 			{
 				p.Remove("Text");
 				p.Add ("MaskExpression");
 				return p;
 			}
 
-			if(hc == typeof(CheckBoxList).GetHashCode())
+			if(t == typeof(CheckBoxList))
 			{
 				p.Add("Items");
 				p.Remove("Text");
@@ -216,7 +212,7 @@ namespace BrariRen.Web.Localization.Design
 				return p;
 			}
 
-			if(hc == typeof(ListBox).GetHashCode())
+			if(t == typeof(ListBox))
 			{
 				p.Add("Items");
 				p.Remove("Text");
@@ -224,7 +220,7 @@ namespace BrariRen.Web.Localization.Design
 				return p;
 			}
 
-			if(hc == typeof(DropDownList).GetHashCode())
+			if(t == typeof(DropDownList))
 			{
 				p.Add("Items");
 				p.Remove("Text");
@@ -232,19 +228,19 @@ namespace BrariRen.Web.Localization.Design
 				return p;
 			}
 
-			if(hc == typeof(ListItem).GetHashCode())
+			if(t == typeof(ListItem))
 			{
 				p.Remove("ToolTip");
 				return p;
 			}
 
-			if(hc == typeof(Panel).GetHashCode())
+			if(t == typeof(Panel))
 			{
 				p.Remove("Text");
 				return p;
 			}
 
-			if(hc == typeof(AdRotator).GetHashCode())
+			if(t == typeof(AdRotator))
 			{
 				p.Add("AdvertisementFile");
 				p.Remove("Text");
@@ -340,9 +336,7 @@ namespace BrariRen.Web.Localization.Design
 
 			if (destinationType == typeof(InstanceDescriptor))
 			{
-				Type[] types = new Type[0];
-
-				ConstructorInfo ctor = typeof(LocalizedTypes).GetConstructor(types);
+				ConstructorInfo ctor = typeof(LocalizedTypes).GetConstructor(Type.EmptyTypes);
 
 				ret = new InstanceDescriptor (ctor, null, false);
 			}
