@@ -195,8 +195,7 @@ namespace BrariRen.Web.Localization
 
         public bool ShouldSerializeLanguage()
         {
-            bool result = !CultureInfo.InvariantCulture.Equals(m_cultureInfo);
-            return result;
+            return !CultureInfo.InvariantCulture.Equals(m_cultureInfo);
         }
 
 		public System.Resources.ResourceManager GetResourceManager()
